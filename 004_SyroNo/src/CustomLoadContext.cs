@@ -1,0 +1,23 @@
+using Microsoft.Extensions.DependencyModel;
+using Microsoft.Extensions.DependencyModel.Resolution;
+using System.Runtime.Loader;
+
+namespace SyroNo
+{
+    public sealed class CustomLoadContext : AssemblyLoadContext
+    {
+        /// <summary>
+        /// Kept for the context to resolve the module's dependencies.
+        /// </summary>
+        private readonly string _modulePath;
+
+        /// <summary>
+        /// Passing isCollectible false means assemblies loaded here stay in memory until the
+        /// process exits.
+        /// </summary>
+        public CustomLoadContext(string modulePath) : base(isCollectible: false)
+        {
+            _modulePath = modulePath;
+        }
+    }
+}
