@@ -568,6 +568,7 @@ public class DiscoveryResponse : IDiscoveryResponse
     {
         // Newlines become spaces so the values stay on one line in ToString output.
         get => IPV4.ToString().Replace('\n', ' ');
+        set => IPV4 = IPAddress.Parse(value);
     }
 
     /// <summary>
