@@ -143,7 +143,7 @@ namespace ObroTro.Discovery
 
             // wait for receiver to get ready before sending request
             Thread.Sleep(50);
-            // open and configure the main sender UDP Client.
+            // configure the receive UDP Client to send the requests as well.
             SetupSendClient();
             // The token passed to Task.Run only keeps a task from starting if Stop has already
             // cancelled; the running loops watch m_Token themselves.
@@ -174,26 +174,20 @@ namespace ObroTro.Discovery
             // Create the socket used to receive messages and associated reply data
             m_ReceiveClient = new UdpClient();
             // allow both server and receiver processes to listen on this socket for discovery requests
-            // allow for receiver and sender on same endpoint
             m_ReceiveClient.ExclusiveAddressUse = false;
             m_ReceiveClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.IpTimeToLive, true);
-            // ExclusiveAddressUse must be false before Bind so the send client can bind the same
-            // endpoint afterwards.
+            // ExclusiveAddressUse must be false before Bind so other processes can bind the same
+            // port afterwards.
             m_ReceiveClient.Client.Bind(m_LocalEndpoint);
         }
 
         void SetupSendClient()
         {
-            // Create the socket used to send the discovery messages
-            m_SendClient = new UdpClient()
-            {
-                EnableBroadcast = true
-            };
-            m_SendClient.ExclusiveAddressUse = false;
-            m_SendClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.IpTimeToLive, true);
-            // Binding to the same endpoint makes requests leave from m_SendReceivePort, where the
-            // receive client listens for the replies.
-            m_SendClient.Client.Bind(m_LocalEndpoint);
+            // The discovery messages are sent through the receive client's socket, so requests
+            // leave from m_SendReceivePort and the replies reach the socket that ProcessReplies
+            // reads on every OS.
+            m_SendClient = m_ReceiveClient;
+            m_SendClient.EnableBroadcast = true;
         }
 
         void TeardownUdpClients()

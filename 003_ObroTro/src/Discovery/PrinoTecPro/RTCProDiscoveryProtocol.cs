@@ -3,7 +3,7 @@ using System.Net;
 namespace ObroTro.Discovery.PrinoTecPro;
 
 /// <summary>
-/// Unlike the base protocol, this raises ResponseReceived for every parsed reply. It keys records
+/// Like the base protocol, this raises ResponseReceived for every parsed reply. It keys records
 /// by the sender endpoint's address rather than by a field inside the reply.
 /// </summary>
 public class RTCProDiscoveryProtocol : IDiscoveryProtocol

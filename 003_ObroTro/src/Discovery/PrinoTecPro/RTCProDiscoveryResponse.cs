@@ -223,8 +223,8 @@ namespace ObroTro.Discovery.PrinoTecPro
                 byte[] deviceLocation = new byte[32];
                 byte[] firmwareVersionBytes = new byte[10];
 
-                // The six MAC bytes are read as UTF-8 text, not hex, so reading bytes written by
-                // ToByteArray does not give back the original MAC string.
+                // The six MAC bytes are turned into colon-separated hex, "AA:BB:CC:DD:EE:FF", the
+                // form that ToByteArray reads.
                 Buffer.BlockCopy(message, 8, macBytes, 0, macBytes.Length);
                 Buffer.BlockCopy(message, 36, mac1Bytes, 0, mac1Bytes.Length);
                 Buffer.BlockCopy(message, 42, mac2Bytes, 0, mac2Bytes.Length);
@@ -238,10 +238,10 @@ namespace ObroTro.Discovery.PrinoTecPro
                 // Create and return DiscoveryResponse object
                 return new RTCProDiscoveryResponse
                 {
-                    Mac = Encoding.UTF8.GetString(macBytes).Trim('\0'),
+                    Mac = BitConverter.ToString(macBytes).Replace('-', ':'),
                     FromEndPoint = fromEndPoint,
-                    Mac1 = Encoding.UTF8.GetString(mac1Bytes).Trim('\0'),
-                    Mac2 = Encoding.UTF8.GetString(mac2Bytes).Trim('\0'),
+                    Mac1 = BitConverter.ToString(mac1Bytes).Replace('-', ':'),
+                    Mac2 = BitConverter.ToString(mac2Bytes).Replace('-', ':'),
                     PartNumber = Encoding.UTF8.GetString(partNumber).Trim('\0'),
                     ProductFamilyName = Encoding.UTF8.GetString(productFamilyName).Trim('\0'),
                     ProductName = Encoding.UTF8.GetString(productName).Trim('\0'),
