@@ -111,7 +111,7 @@ namespace ObroTro
 
         public override bool Equals(object? obj)
         {
-            return base.Equals(obj);
+            return Equals(obj as IpAddress);
         }
 
         public bool Equals(IpAddress? other)
@@ -122,7 +122,7 @@ namespace ObroTro
 
         public override int GetHashCode()
         {
-            return Bytes.GetHashCode();
+            return BitConverter.ToInt32(Bytes, 0);
         }
     }
 }

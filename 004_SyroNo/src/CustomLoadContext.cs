@@ -1,5 +1,6 @@
 using Microsoft.Extensions.DependencyModel;
 using Microsoft.Extensions.DependencyModel.Resolution;
+using System.Reflection;
 using System.Runtime.Loader;
 
 namespace SyroNo
@@ -18,6 +19,16 @@ namespace SyroNo
         public CustomLoadContext(string modulePath) : base(isCollectible: false)
         {
             _modulePath = modulePath;
+        }
+
+        /// <summary>
+        /// The module's .deps.json and folder tell where its dependencies lie; null leaves the
+        /// rest, such as the framework, to the default context.
+        /// </summary>
+        protected override Assembly? Load(AssemblyName assemblyName)
+        {
+            string? path = new AssemblyDependencyResolver(_modulePath).ResolveAssemblyToPath(assemblyName);
+            return path != null ? LoadFromAssemblyPath(path) : null;
         }
     }
 }

@@ -13,6 +13,12 @@ namespace SyroNo
         /// </summary>
         private bool m_Disposed;
 
+        /// <summary>Allocates the given number of bytes of unmanaged memory.</summary>
+        public UnmanagedMemoryProvider(int size)
+        {
+            Pointer = Marshal.AllocHGlobal(size);
+        }
+
         /// <summary>Releases the unmanaged memory.</summary>
         public void Dispose()
         {
