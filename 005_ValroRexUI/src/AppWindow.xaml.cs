@@ -70,13 +70,8 @@ public sealed partial class AppWindow : Window, INotifyPropertyChanged
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propName));
     }
 
-    private async void AppWindow_Closing(object sender, CancelEventArgs e)
+    private void AppWindow_Closing(object sender, CancelEventArgs e)
     {
-        await Task.Run(() => 
-        {
-            return;
-        });
-
         // BypassClose starts true, so the exit prompt appears only after it is set false, and only
         // for the application's main window.
         if (!BypassClose && Application.Current.MainWindow == this)

@@ -27,17 +27,28 @@ public class VMBase : NPCBase
         await Task.CompletedTask;
     }
 
+    /// <summary>
+    /// The action runs on a thread-pool thread.
+    /// </summary>
     protected async Task RunWithBusy(System.Action action, string busyMessage = null)
     {
-        await Task.Run(() =>
-        {
-        });
+        await RunWithBusy(Task.Run(action), busyMessage);
     }
 
+    /// <summary>
+    /// The view model's holder, where it has one, shows busy until the task ends.
+    /// </summary>
     protected async Task RunWithBusy(Task task, string busyMessage = null)
     {
-        await Task.Run(() =>
+        var viewHolder = (this as ViewVMBase)?.ViewHolder;
+        viewHolder?.SetBusy(true, busyMessage);
+        try
         {
-        });
+            await task;
+        }
+        finally
+        {
+            viewHolder?.SetBusy(false);
+        }
     }
 }

@@ -54,6 +54,8 @@ public partial class ViewHolder : UserControl, INotifyPropertyChanged
         vh.m_Arguments = arguments;
         vh.ViewModel.ViewHolder = vh;
         vh.View.DataContext = vh.ViewModel;
+        // ViewHolder.xaml presents the View once it is set.
+        vh.RaisePropertyChanged(nameof(View));
 
         return vh;
     }
@@ -104,8 +106,17 @@ public partial class ViewHolder : UserControl, INotifyPropertyChanged
         });
     }
 
+    /// <summary>
+    /// While busy the hosted view is disabled and the busy message is shown over it.
+    /// </summary>
     public void SetBusy(bool isBusy, string busyMessage = null)
     {
+        Dispatcher.Invoke(() =>
+        {
+            View.IsEnabled = !isBusy;
+            BusyText.Text = busyMessage;
+            BusyText.Visibility = isBusy ? Visibility.Visible : Visibility.Collapsed;
+        });
     }
 
     /// <summary>
