@@ -100,10 +100,8 @@ public partial class ViewHolder : UserControl, INotifyPropertyChanged
 
     private async void AppView_Loaded(object sender, RoutedEventArgs e)
     {
-        await Task.Run(() =>
-        {
-            return;
-        });
+        // A disposed holder has no view model left to load.
+        if (ViewModel != null) await ViewModel.Load();
     }
 
     /// <summary>
