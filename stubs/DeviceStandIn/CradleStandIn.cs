@@ -63,6 +63,11 @@ namespace DeviceStandIn
             m_WebApp.StartAsync().Wait();
         }
 
+        /// <summary>
+        /// Ends when the web host shuts down, as it does on Ctrl+C or SIGTERM.
+        /// </summary>
+        public Task WaitForShutdownAsync() => m_WebApp!.WaitForShutdownAsync();
+
         public void Stop()
         {
             m_UdpClient?.Dispose();

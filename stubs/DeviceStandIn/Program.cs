@@ -1,4 +1,4 @@
-// Starts the V1400 cradle stand-in (see CradleStandIn.cs) until the process is ended.
+// Starts the V1400 cradle stand-in (see CradleStandIn.cs) until Ctrl+C or SIGTERM.
 // Settings: --ip <IPv4 it reports and serves HTTP on> --mac <MAC> --http-port <port>
 using DeviceStandIn;
 using System.Net;
@@ -23,5 +23,6 @@ for (int i = 0; i < args.Length; i += 2)
 var standIn = new CradleStandIn(IPAddress.Parse(settings["--ip"]), PhysicalAddress.Parse(settings["--mac"]), int.Parse(settings["--http-port"]));
 standIn.Start();
 Console.WriteLine($"V1400 stand-in at {settings["--ip"]}, MAC {settings["--mac"]}: discovery on UDP {CradleStandIn.DiscoveryPort}, HTTP on port {settings["--http-port"]}");
-await Task.Delay(Timeout.Infinite);
+await standIn.WaitForShutdownAsync();
+standIn.Stop();
 return 0;
