@@ -99,8 +99,8 @@ public class DiscoveryProtocol : IDiscoveryProtocol
     public event EventHandler<DiscoveryResponseEventArgs> ResponseReceived;
     /// <summary>
     /// Parses the reply, drops it if its IPV4 field differs from the UDP source address, then adds
-    /// or replaces the record for that address and raises ResponseReceived. Exceptions are logged and swallowed, so one bad
-    /// packet does not stop the caller's receive loop.
+    /// or replaces the record for that address and raises ResponseReceived. Exceptions are logged
+    /// and swallowed, so one bad packet does not stop the caller's receive loop.
     /// </summary>
     public void HandleReply(byte[] buffer, IPEndPoint fromEndPoint)
     {
