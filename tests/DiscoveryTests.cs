@@ -76,13 +76,144 @@ public class DiscoveryTests
     }
 
     [Fact]
-    public void CompactReplyParsesAndRequestsAreNotReplies()
+    public async Task StartSearchAgainStopsTheEarlierAgents()
+    {
+        var loopback = new NetInterfaceInfo { Name = "lo", IPs = { new NetInterfaceIp { IPV4Address = "127.0.0.1", IPV4Subnet = "255.0.0.0" } } };
+        var client = new DiscoveryClient<RTCCompactDiscoveryProtocol, RTCCompactDiscoveryResponse>(new List<NetInterfaceInfo> { loopback }, 7070)
+        {
+            UseLocalBroadcast = false
+        };
+        client.StartSearch();
+        client.StartSearch();
+        client.StopSearch();
+
+        using (var device = new UdpClient())
+        {
+            await device.SendAsync(CompactReply(), new IPEndPoint(IPAddress.Loopback, 7070));
+        }
+        await Task.Delay(300);
+        Assert.Empty(client.Responses);
+    }
+
+    /// <summary>
+    /// Stop then Start within one send interval, and Stop while the loop is sending.
+    /// </summary>
+    [Fact]
+    public async Task AgentRestartKeepsOneSendLoopAndNoStaleFailure()
+    {
+        using var listener = new UdpClient(new IPEndPoint(IPAddress.Loopback, 50505));
+        var agent = new DiscoveryAgent<RTCCompactDiscoveryProtocol> { SendIntervalMS = 100 };
+        agent.Start(IPAddress.Loopback, new[] { 50505 }, new[] { "127.0.0.1" }, 7070, new RTCCompactDiscoveryProtocol());
+        agent.Stop();
+        agent.Start(IPAddress.Loopback, new[] { 50505 }, new[] { "127.0.0.1" }, 7070, new RTCCompactDiscoveryProtocol());
+        int received = 0;
+        using (var window = new CancellationTokenSource(1000))
+        {
+            try
+            {
+                while (true)
+                {
+                    await listener.ReceiveAsync(window.Token);
+                    received++;
+                }
+            }
+            catch (OperationCanceledException)
+            {
+            }
+        }
+        agent.Stop();
+        // One loop sends about 10 requests in the second, two loops about 20.
+        Assert.InRange(received, 5, 14);
+
+        agent.SendIntervalMS = 1;
+        string[] manyAddresses = Enumerable.Repeat("127.0.0.1", 200).ToArray();
+        for (int i = 0; i < 5; i++)
+        {
+            agent.Start(IPAddress.Loopback, new[] { 50505 }, manyAddresses, 7070, new RTCCompactDiscoveryProtocol());
+            Thread.Sleep(30);
+            agent.Stop();
+        }
+    }
+
+    /// <summary>
+    /// A failed send loop is thrown once by Stop, which closes the socket; a failed bind leaves the
+    /// agent stopped. Either way the agent starts again.
+    /// </summary>
+    [Fact]
+    public void AgentStartsAgainAfterAFailedSendLoopOrBind()
+    {
+        var agent = new DiscoveryAgent<RTCCompactDiscoveryProtocol>();
+        agent.Start(IPAddress.Loopback, new[] { 50505 }, new[] { "not-an-address" }, 7070, new RTCCompactDiscoveryProtocol());
+        Thread.Sleep(200);
+        Assert.Throws<FormatException>(() => agent.Stop());
+
+        using (new UdpClient(new IPEndPoint(IPAddress.Loopback, 7070)))
+        {
+            Assert.Throws<SocketException>(() => agent.Start(IPAddress.Loopback, new[] { 50505 }, new[] { "127.0.0.1" }, 7070, new RTCCompactDiscoveryProtocol()));
+        }
+        agent.Start(IPAddress.Loopback, new[] { 50505 }, new[] { "127.0.0.1" }, 7070, new RTCCompactDiscoveryProtocol());
+        agent.Stop();
+    }
+
+    [Fact]
+    public async Task AgentGoesOnReceivingAfterAReplyHandlerFails()
+    {
+        var protocol = new FailingOnceProtocol();
+        var agent = new DiscoveryAgent<FailingOnceProtocol>();
+        agent.Start(IPAddress.Loopback, new[] { 50505 }, new[] { "127.0.0.1" }, 7070, protocol);
+        try
+        {
+            using var device = new UdpClient();
+            await device.SendAsync(CompactReply(), new IPEndPoint(IPAddress.Loopback, 7070));
+            await Task.Delay(200);
+            await device.SendAsync(CompactReply(), new IPEndPoint(IPAddress.Loopback, 7070));
+            await Task.Delay(200);
+        }
+        finally
+        {
+            agent.Stop();
+        }
+        Assert.Equal(2, protocol.Handled);
+    }
+
+    /// <summary>
+    /// A caller's protocol whose first reply handling throws.
+    /// </summary>
+    class FailingOnceProtocol : IDiscoveryProtocol
+    {
+        public int Handled;
+        public string ProtocolName => "failing once";
+        public string RequestMessage => "RTAD\u0001";
+        public event EventHandler<DiscoveryResponseEventArgs>? ResponseReceived;
+        public bool Matches(byte[] buffer) => RTCCompactDiscoveryResponse.IsValid(buffer);
+
+        public void HandleReply(byte[] buffer, IPEndPoint fromEndPoint)
+        {
+            if (++Handled == 1)
+            {
+                throw new InvalidOperationException("first reply fails");
+            }
+            ResponseReceived?.Invoke(this, new DiscoveryResponseEventArgs(RTCCompactDiscoveryResponse.Parse(buffer, fromEndPoint)));
+        }
+    }
+
+    /// <summary>
+    /// A compact reply from 10.1.2.3 with the stand-in's MAC and product name "V1400".
+    /// </summary>
+    static byte[] CompactReply()
     {
         byte[] reply = new byte[0xE2];
         new RTCCompactDiscoveryResponse().Header.CopyTo(reply, 0x00);
         StandInMac.GetAddressBytes().CopyTo(reply, 0x08);
         new byte[] { 10, 1, 2, 3 }.CopyTo(reply, 0x0E);
         Encoding.ASCII.GetBytes("V1400").CopyTo(reply, 0x80);
+        return reply;
+    }
+
+    [Fact]
+    public void CompactReplyParsesAndRequestsAreNotReplies()
+    {
+        byte[] reply = CompactReply();
 
         var parsed = RTCCompactDiscoveryResponse.Parse(reply);
         Assert.Equal("10.1.2.3", parsed.IPV4AddressStr);
@@ -142,8 +273,10 @@ public class DiscoveryTests
         var raised = new List<object>();
         protocol.ResponseReceived += (s, e) => raised.Add(e.Response);
         var mac = PhysicalAddress.Parse("02:00:00:00:00:01");
-        byte[] reply = new DiscoveryResponse("RTAD", 1, mac, IPAddress.Parse("10.0.0.9")).ToByteArray();
+        var sent = new DiscoveryResponse("RTAD", 1, mac, IPAddress.Parse("10.0.0.9"));
+        byte[] reply = sent.ToByteArray();
 
+        Assert.Equal(1, sent.Interface);
         Assert.Equal(226, reply.Length);
         Assert.True(protocol.Matches(reply));
         Assert.False(protocol.Matches(Encoding.ASCII.GetBytes(protocol.RequestMessage)));

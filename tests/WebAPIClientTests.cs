@@ -56,7 +56,7 @@ public class WebAPIClientTests : IDisposable
         Assert.Equal("GET Basic YTpi ", await client.GetString(Url, credentials));
         Assert.Equal("POST  data", await client.PostString(Url, "data", "text/plain"));
         Assert.Equal("DELETE Basic YTpi ", await client.Delete(Url, credentials));
-        Assert.Equal("PUT Basic YTpi bytes", await client.PostByteArray(Url, Encoding.UTF8.GetBytes("bytes"), credentials));
+        Assert.Equal("POST Basic YTpi bytes", await client.PostByteArray(Url, Encoding.UTF8.GetBytes("bytes"), credentials));
         Assert.Equal(Encoding.UTF8.GetBytes("GET Basic YTpi "), await client.GetByteArray(Url, credentials));
     }
 

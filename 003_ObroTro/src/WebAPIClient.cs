@@ -121,7 +121,7 @@ namespace ObroTro
 
         public async Task<string> PostByteArray(string url, byte[] data, BasicAuthCredentials? credentials, int timeoutSeconds = DEFAULT_TIMEOUT_SECONDS)
         {
-            return await SendByteArray(HttpMethod.Put, url, data, credentials, timeoutSeconds);
+            return await SendByteArray(HttpMethod.Post, url, data, credentials, timeoutSeconds);
         }
 
         private async Task<string> SendByteArray(HttpMethod httpMethod, string url, byte[]? data = null, BasicAuthCredentials? credentials = null, int timeoutSeconds = DEFAULT_TIMEOUT_SECONDS)

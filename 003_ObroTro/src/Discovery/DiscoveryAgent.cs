@@ -27,7 +27,8 @@ namespace ObroTro.Discovery
         CancellationTokenSource? m_TokenSource;
 
         /// <summary>
-        /// Backing value for the sender and receive thread loops' canncellation token
+        /// Backing value for the running Start's cancellation token, which its sender and receive
+        /// thread loops are handed
         /// </summary>
         CancellationToken? m_Token;
 
@@ -133,22 +134,33 @@ namespace ObroTro.Discovery
             m_Protocol = protocol;
             m_TokenSource = new CancellationTokenSource();
             m_Token = m_TokenSource.Token;
+            // Each loop gets this Start's token, so a loop left from an earlier Start never
+            // reads the token of a later one.
+            CancellationToken token = m_TokenSource.Token;
             // Local interfaces are read once per Start; later changes to them are not picked up.
             m_LocalInterfaces = NetInfoHelper.GetNetworkInterfaces();
 
-            // open the receive UdpClient first so that we're ready to receive replies immediately when sent
-            SetupReceiveClient();
-            // start the reply handler thread
-            Task.Run(ProcessReplies, m_TokenSource.Token);
+            try
+            {
+                // open the receive UdpClient first so that we're ready to receive replies immediately when sent
+                SetupReceiveClient();
+                // start the reply handler thread
+                Task.Run(() => ProcessReplies(token), token);
 
-            // wait for receiver to get ready before sending request
-            Thread.Sleep(50);
-            // configure the receive UDP Client to send the requests as well.
-            SetupSendClient();
-            // The token passed to Task.Run only keeps a task from starting if Stop has already
-            // cancelled; the running loops watch m_Token themselves.
-            Task.Run(SendRequests, m_TokenSource.Token);
-
+                // wait for receiver to get ready before sending request
+                Thread.Sleep(50);
+                // configure the receive UDP Client to send the requests as well.
+                SetupSendClient();
+                // The token passed to Task.Run only keeps a task from starting if Stop has already
+                // cancelled; the running loops watch their token themselves.
+                Task.Run(() => SendRequests(token), token);
+            }
+            catch
+            {
+                // A failed setup leaves the agent stopped, so it can be started again.
+                Stop();
+                throw;
+            }
         }
 
         public void Stop()
@@ -205,12 +217,12 @@ namespace ObroTro.Discovery
         /// on each specified port using the local interface endpoint specified.
         /// </summary>
         /// <returns></returns>
-        async Task SendRequests()
+        async Task SendRequests(CancellationToken token)
         {
             try
             {
                 // Missing setup ends the loop quietly without storing an exception.
-                if (!m_Token.HasValue || m_SendToPorts == null || m_BroadcastAddresses == null || m_Protocol == null)
+                if (m_SendToPorts == null || m_BroadcastAddresses == null || m_Protocol == null)
                 {
                     return;
                 }
@@ -231,8 +243,8 @@ namespace ObroTro.Discovery
 
                 // run loop until cancelled via external method invocation
                 short messageCount = 0;
-                // Ends when Stop cancels the token or clears it.
-                while (m_Token.HasValue && !m_Token.Value.IsCancellationRequested)
+                // Ends when Stop cancels the token.
+                while (!token.IsCancellationRequested)
                 {
                     // count the messages sent
                     var str = m_Protocol.RequestMessage;
@@ -254,8 +266,8 @@ namespace ObroTro.Discovery
             catch(Exception ex)
             {
                 // Stored rather than rethrown because nothing awaits this task; the next Start or
-                // Stop call rethrows it.
-                m_Exception = ex;
+                // Stop call rethrows it. A send cut short by Stop closing the socket is no failure.
+                if (!token.IsCancellationRequested) m_Exception = ex;
             }
         }
 
@@ -264,15 +276,15 @@ namespace ObroTro.Discovery
         /// cancellation token source becomes signalled from the calling thread.
         /// </summary>
         /// <returns></returns>
-        async Task ProcessReplies()
+        async Task ProcessReplies(CancellationToken token)
         {
-            // Reads m_Token on every pass; Stop sets it to null, which also ends the loop.
-            while (m_Token.HasValue && !m_Token.Value.IsCancellationRequested)
+            // Checks this Start's token on every pass.
+            while (!token.IsCancellationRequested)
             {
                 try
                 {
                     // wait for response
-                    var reply = await this.m_ReceiveClient.ReceiveAsync((CancellationToken)m_Token);
+                    var reply = await this.m_ReceiveClient.ReceiveAsync(token);
 
                     // Only datagrams the protocol's Matches accepts reach HandleReply, which also
                     // receives the sender's endpoint.
@@ -290,6 +302,12 @@ namespace ObroTro.Discovery
                     // Cancellation from Stop ends the loop here.
                     return;
                 }
+                catch(Exception ex)
+                {
+                    // A socket error or a failing reply handler is reported, and the loop goes on
+                    // with the next reply.
+                    Console.WriteLine(ex.Message);
+                }
             }
         }
 
@@ -304,17 +322,21 @@ namespace ObroTro.Discovery
         }
 
         /// <summary>
-        /// Clears the running state before throwing, so both loops, which need m_Token to have a
-        /// value, stop at their next check.
+        /// Stops the loops, closes the sockets and clears the running state and the failure before
+        /// throwing it, so it is thrown once and the agent can be started again.
         /// </summary>
         void ThrowExceptionIfNeeded() 
         {
             if(m_Exception != null)
             {
                 // reset
+                Exception exception = m_Exception;
+                m_Exception = null;
+                m_TokenSource?.Cancel();
                 m_TokenSource = null;
                 m_Token = null;
-                throw m_Exception;
+                TeardownUdpClients();
+                throw exception;
             }
         }
     }

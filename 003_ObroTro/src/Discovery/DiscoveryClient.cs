@@ -80,6 +80,8 @@ public class DiscoveryClient<TProtocol, TResponse> : NPCBase where TProtocol : I
     /// </summary>
     private void StartSearchNoCancel()
     {
+        // A search still running is stopped first, so its agents do not go on receiving.
+        StopSearch();
         var localAddresses = new Dictionary<IPAddress, List<string>>();
         foreach (var i in Interfaces.Where(i => i.Name != "All"))
         {

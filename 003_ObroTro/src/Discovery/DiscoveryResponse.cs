@@ -32,12 +32,12 @@ public class DiscoveryResponse : IDiscoveryResponse
     {
         RequiredHeader = _header;
 
-        // Indices 0, 4, 5 and 7 are HEADER, MAC, IPV4 and INTERFACE. The values are stored at
-        // their own encoded length, not at the mapped width.
+        // Indices 0, 4, 5 and 7 are HEADER, MAC, IPV4 and INTERFACE. The first three are stored at
+        // their own encoded length, not at the mapped width; the interface at its two bytes.
         m_responseBuffer[0] = System.Text.Encoding.UTF8.GetBytes(_header);
         m_responseBuffer[4] = _mac.GetAddressBytes();
         m_responseBuffer[5] = _ip.GetAddressBytes();
-        m_responseBuffer[7] = [_interface];
+        m_responseBuffer[7] = BitConverter.GetBytes((ushort)_interface);
     }
 
     /// <remarks>
@@ -659,7 +659,7 @@ public class DiscoveryResponse : IDiscoveryResponse
     /// </summary>
     public byte[] ToByteArray()
     {
-        // On any failure the caller gets a partial or empty array, never an exception.
+        // A failure is logged and thrown, so no partial or empty array goes out as a packet.
         byte[] returnBuffer = [];
         try
         {
@@ -681,6 +681,7 @@ public class DiscoveryResponse : IDiscoveryResponse
         catch (Exception e)
         {
             Console.WriteLine(e.Message);
+            throw;
         }
 
         return returnBuffer;
