@@ -95,7 +95,14 @@ public class AsyncRelayCommand<T> : IAsyncRelayCommand<T>
 
     public bool CanExecute(object parameter)
     {
-        return _canExecute == null || _canExecute((T)parameter);
+        // WPF passes the raw parameter here, so it is converted as in Execute, and null becomes
+        // default(T).
+        if (parameter is not null && parameter.GetType() != typeof(T) && parameter is IConvertible)
+        {
+            parameter = Convert.ChangeType(parameter, typeof(T), null);
+        }
+
+        return _canExecute == null || _canExecute(parameter is null ? default(T) : (T)parameter);
     }
 
     public async void Execute(object parameter)

@@ -76,9 +76,9 @@ public static class Extensions
         }
         catch (Exception ex)
         {
-            // Every failure is only written to the console; the control stays empty and the caller
-            // sees no exception.
+            // Every failure is written to the console and thrown on to the caller.
             Console.WriteLine(ex.Message);
+            throw;
         }
     }
 

@@ -9,13 +9,14 @@ namespace ValroRex.UI;
 public class VMBase : NPCBase
 {
     /// <summary>
-    /// DoLoad is started on the UI thread, so overrides may touch UI elements directly.
+    /// DoLoad is started on the UI thread, so overrides may touch UI elements directly. Load ends
+    /// when DoLoad's task ends.
     /// </summary>
     public async Task Load()
     {
         await Task.Run(() =>
         {
-            Application.Current.Dispatcher.Invoke(async () =>
+            return Application.Current.Dispatcher.Invoke(async () =>
             {
                 await DoLoad();
             });
