@@ -132,7 +132,8 @@ namespace TelbeNo
 
         public async Task<bool> IdentifyCradle(int state, Button IdButton)
         {
-            if (SelectedDevice?.IPV4AddressStr != null)
+            // A stop goes to the address saved at start, even when a new search cleared the selection.
+            if ((state == 1 ? SelectedDevice?.IPV4AddressStr : identifyAddr) != null)
             {
                 if (state == 1)
                 {
@@ -153,7 +154,7 @@ namespace TelbeNo
                     // before this one returns. It is re-enabled on every path.
                     IdButton.IsEnabled = false;
 
-                    HttpWebResponse response = (HttpWebResponse)(await request.GetResponseAsync());
+                    using HttpWebResponse response = (HttpWebResponse)(await request.GetResponseAsync());
                     IdButton.IsEnabled = true;
                     // HttpWebRequest reports error statuses as WebException, so this branch sees
                     // only other non-200 codes.
