@@ -6,7 +6,7 @@ namespace SyroNo
     {
         /// <summary>
         /// Two nulls count as equal. Otherwise the counts must match and every item of the first
-        /// must occur in the second.
+        /// must occur in the second as often as in the first.
         /// </summary>
         public static bool UnorderedEquals<T>(this IEnumerable<T>? data1, IEnumerable<T>? data2) => (data1, data2) switch
         {
@@ -14,7 +14,8 @@ namespace SyroNo
             (null, not null) => false,
             (not null, null) => false,
 
-            (not null, not null) => (data1.Count() == data2.Count() && data1.All(d1 => data2.Contains(d1)))
+            (not null, not null) => (data1.Count() == data2.Count()
+                && data1.All(d1 => data1.Count(d => Equals(d, d1)) == data2.Count(d => Equals(d, d1))))
         };
 
         public static IEnumerable<T> SortByPropertyName<T>(this IEnumerable<T> collection, string name, bool descending = false)

@@ -62,7 +62,8 @@ public class ViewLink
 
         string viewId = parts[0];
         
-        if (parts.Length > 1)
+        // An empty type name, as in "Main,", is left null so Create defaults it to the view ID.
+        if (parts.Length > 1 && parts[1] != string.Empty)
         {
             typeName = parts[1];
         }
