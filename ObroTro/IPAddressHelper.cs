@@ -110,7 +110,7 @@ namespace ObroTro
                                 // skip 172.x and loopback addresses
                                 if (!ip4.StartsWith("172") && !ip4.StartsWith("127"))
                                 {
-                                    output = ip.Address.ToString();
+                                    output = ip4;
                                     // This break leaves only the address loop; the two checks
                                     // below carry the result out of the interface and type loops.
                                     break;

@@ -94,7 +94,7 @@ namespace ObroTro
         {
             byte[] ret = new byte[4];
             var regex = new Regex(RegexPattern);
-            var match = regex.Match(ip.ToString());
+            var match = regex.Match(ip);
             if (match.Success)
             {
                 ret[0] = Convert.ToByte(match.Groups["first"].Value);

@@ -38,8 +38,7 @@ public class DiscoveryProtocol : IDiscoveryProtocol
                     Math.Min(txBuffer.Length, b.Length)
                 );
 
-                string ret = System.Text.Encoding.UTF8.GetString(txBuffer, 0, txBuffer.Length);
-                return ret;
+                return System.Text.Encoding.UTF8.GetString(txBuffer, 0, txBuffer.Length);
             }
             else
             {
@@ -57,8 +56,7 @@ public class DiscoveryProtocol : IDiscoveryProtocol
                 // The request code always goes in the last byte, after the header.
                 txBuffer[txBuffer.Length - 1] = m_REQUEST_CODE;
 
-                string ret = System.Text.Encoding.UTF8.GetString(txBuffer, 0, txBuffer.Length);
-                return ret;
+                return System.Text.Encoding.UTF8.GetString(txBuffer, 0, txBuffer.Length);
             }
         }
     }
@@ -87,7 +85,7 @@ public class DiscoveryProtocol : IDiscoveryProtocol
     /// <summary>
     ///     Request code passed into the Discovery Protocol on the RTAD/BITE3 Devices. This may be deprecated depending on the version of firmware.
     /// </summary>
-    private static readonly byte m_REQUEST_CODE = Convert.ToByte(1);
+    private static readonly byte m_REQUEST_CODE = 1;
 
     public DiscoveryProtocol(string header, int delay, int searchPort, int recievePort)
     {
@@ -178,7 +176,7 @@ public class DiscoveryProtocol : IDiscoveryProtocol
         {
             for (int i = 0; i < headerFromMessage.Length; i++)
             {
-                if (!(headerFromMessage[i] == compareBuffer[i]))
+                if (headerFromMessage[i] != compareBuffer[i])
                 {
                     return false;
                 }

@@ -32,12 +32,12 @@ public class DiscoveryResponse : IDiscoveryResponse
     {
         RequiredHeader = _header;
 
-        // Indices 0, 4, 5 and 7 are HEADER, MAC, IPV4 and INTERFACE. The first three are stored at
-        // their own encoded length, not at the mapped width; the interface at its two bytes.
-        m_responseBuffer[0] = System.Text.Encoding.UTF8.GetBytes(_header);
-        m_responseBuffer[4] = _mac.GetAddressBytes();
-        m_responseBuffer[5] = _ip.GetAddressBytes();
-        m_responseBuffer[7] = BitConverter.GetBytes((ushort)_interface);
+        // The header, MAC and IPV4 are stored at their own encoded length, not at the mapped width;
+        // the interface at its two bytes.
+        m_responseBuffer[(int)ResponseFields.HEADER] = System.Text.Encoding.UTF8.GetBytes(_header);
+        m_responseBuffer[(int)ResponseFields.MAC] = _mac.GetAddressBytes();
+        m_responseBuffer[(int)ResponseFields.IPV4] = _ip.GetAddressBytes();
+        m_responseBuffer[(int)ResponseFields.INTERFACE] = BitConverter.GetBytes((ushort)_interface);
     }
 
     /// <remarks>
@@ -694,9 +694,7 @@ public class DiscoveryResponse : IDiscoveryResponse
     {
         // Returns null for an undefined enum value or an unallocated buffer. Otherwise the stored
         // array itself is returned, not a copy.
-        bool condition1 = !Enum.IsDefined(responseField);
-        bool condition2 = !(m_responseBuffer.Count > 0);
-        return condition1 || condition2
+        return !Enum.IsDefined(responseField) || m_responseBuffer.Count == 0
             ? null
             : m_responseBuffer[(int)responseField];
     }
@@ -705,13 +703,11 @@ public class DiscoveryResponse : IDiscoveryResponse
     {
         // Raw bytes are compared with header characters, which agree only for ASCII headers.
         // Messages shorter than four bytes are invalid.
-        return message.Length < 4 || RequiredHeader.Length < 4 ||
+        return !(message.Length < 4 || RequiredHeader.Length < 4 ||
                    message[0] != RequiredHeader[0] ||
                    message[1] != RequiredHeader[1] ||
                    message[2] != RequiredHeader[2] ||
-                   message[3] != RequiredHeader[3]
-            ? false
-            : true;
+                   message[3] != RequiredHeader[3]);
     }
 
     public override string ToString()

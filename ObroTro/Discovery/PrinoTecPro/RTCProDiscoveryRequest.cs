@@ -33,11 +33,9 @@ public class RTCProDiscoveryRequest
     /// </summary>
     public static bool IsValid(byte[] message)
     {
-        return message.Length < 4 || message[0] != 0x52 ||
+        return !(message.Length < 4 || message[0] != 0x52 ||
             message[1] != 0x54 ||
             message[2] != 0x43 ||
-            message[3] != 0x50
-                ? false
-                : true;
+            message[3] != 0x50);
     }
 }

@@ -21,19 +21,19 @@ namespace ObroTro.Discovery.PrinoTecPro
 		{
 			set { throw new NotSupportedException(); }
 			// Null when Mac is null; it is not turned into "" like the other string views.
-			get { return Mac?.ToString().ToUpper(); }
+			get { return Mac?.ToUpper(); }
 		}
 		[JsonIgnore]
 		public string PartNumberStr
 		{
 			set { throw new NotSupportedException(); }
-			get { return PartNumber?.ToString() ?? ""; }
+			get { return PartNumber ?? ""; }
 		}
 		[JsonIgnore]
 		public string FirmwareVersionStr
 		{
 			set { throw new NotSupportedException(); }
-			get { return FirmwareVersion?.ToString() ?? ""; }
+			get { return FirmwareVersion ?? ""; }
 		}
 		public string Name { get; set; }
         public string Mac { get; set; }
@@ -97,7 +97,7 @@ namespace ObroTro.Discovery.PrinoTecPro
             // MacAddressStr upper-cases Mac before it is cleaned; a null Mac becomes "" and so six
             // zero bytes.
             byte[] macAddressBytes = // 6 bytes
-                        ConvertStringToMacBytes(MacAddressStr?.ToString() ?? "");
+                        ConvertStringToMacBytes(MacAddressStr ?? "");
             
             byte[] ipAddress = new byte[4]; // 4 bytes
             byte[] ipv6address = new byte[16]; // 16 bytes
@@ -112,9 +112,9 @@ namespace ObroTro.Discovery.PrinoTecPro
 
             byte[] reserved = new byte[2];
             byte[] mac1Bytes = ConvertStringToMacBytes(               //  6 bytes
-                            Mac1?.ToString() ?? "");
+                            Mac1 ?? "");
             byte[] mac2Bytes = ConvertStringToMacBytes(               //  6 bytes
-                            Mac2?.ToString() ?? "");
+                            Mac2 ?? "");
             byte[] webServerPort = new byte[6];
             byte[] httpPort = new byte[6];
             byte[] partNumber = new byte[20];

@@ -56,14 +56,13 @@ namespace ObroTro.Discovery.RTCDemo
                     throw new Exception("Invalid server name on DemoDiscoveryResponse");
                 if (!parts[3].StartsWith("caps="))
                     throw new Exception("Invalid capabilities on DemoDiscoveryResponse");
-                var retval = new DemoDiscoveryResponse
+                return new DemoDiscoveryResponse
                 {
                     FromEndPoint = fromEndPoint,
                     IPV4AddressStr = parts[1].Substring(3),
                     ServerName = parts[2].Substring(5),
                     Capabilities = parts[3].Substring(5)
                 };
-				return retval;
 			}
 			catch(Exception ex)
             {
