@@ -70,10 +70,10 @@ namespace TelbeNo
 
         public IDiscoveryResponse SelectedDevice
         {
-            get { return m_GCSelectedDevice; }
-            set { Set(ref m_GCSelectedDevice, value); }
+            get { return m_SelectedDevice; }
+            set { Set(ref m_SelectedDevice, value); }
         }
-        private IDiscoveryResponse m_GCSelectedDevice;
+        private IDiscoveryResponse m_SelectedDevice;
 
         public ObservableCollection<RTCCompactDiscoveryResponse> RTCCompactDevices
         {
@@ -85,7 +85,7 @@ namespace TelbeNo
         public async Task Load()
         {
             await GetInterfaces();
-            NetworkChange.NetworkAddressChanged += new NetworkAddressChangedEventHandler(AddressChangedCallback);
+            NetworkChange.NetworkAddressChanged += AddressChangedCallback;
         }
 
         public async Task GetInterfaces()
@@ -190,9 +190,9 @@ namespace TelbeNo
             // Addresses equal to "NA" are skipped, so only adapters with an IPv4 address get an
             // agent.
             if (SelectedInterface.Name == "All")
-                r.AddRange(Interfaces.SelectMany(i => i.IPs.Where(e => e.IPV4Address != "NA")).Select(i => i.IPV4Address.ToString()));
+                r.AddRange(Interfaces.SelectMany(i => i.IPs.Where(e => e.IPV4Address != "NA")).Select(i => i.IPV4Address));
             else
-                r.AddRange(SelectedInterface.IPs.Where(i => i.IPV4Address != "NA").Select(i => i.IPV4Address.ToString()));
+                r.AddRange(SelectedInterface.IPs.Where(i => i.IPV4Address != "NA").Select(i => i.IPV4Address));
             return r;
         }
 
@@ -203,19 +203,15 @@ namespace TelbeNo
             var protocol = new RTCCompactDiscoveryProtocol();
             await DoDiscovery<RTCCompactDiscoveryProtocol, RTCCompactDiscoveryResponse>("PrinoTecCompact Host", protocol);
             Console.WriteLine($"Reply count: {protocol.Replies.Count()}");
-            using (IEnumerator<RTCCompactDiscoveryResponse> enumerator = protocol.Replies.GetEnumerator())
+            foreach (RTCCompactDiscoveryResponse reply in protocol.Replies)
             {
-                while (enumerator.MoveNext())
+                // Deduplicates by MAC. A device that answers on several adapters appears once:
+                // the latest reply replaces the earlier one and moves to the end. Entries with
+                // a null Mac are always kept.
+                RTCCompactDevices = new ObservableCollection<RTCCompactDiscoveryResponse>(RTCCompactDevices.Where(r => r.Mac?.Equals(reply.Mac) != true))
                 {
-                    RTCCompactDiscoveryResponse reply = enumerator.Current;
-                    // Deduplicates by MAC. A device that answers on several adapters appears once:
-                    // the latest reply replaces the earlier one and moves to the end. Entries with
-                    // a null Mac are always kept.
-                    RTCCompactDevices = new ObservableCollection<RTCCompactDiscoveryResponse>(RTCCompactDevices.Where(r => r.Mac?.Equals(reply.Mac) != true))
-                    {
-                        reply
-                    };
-                }
+                    reply
+                };
             }
         }
 
@@ -228,9 +224,6 @@ namespace TelbeNo
             List<string> endpointIps = GetEndpointIps();
             int receivePort = 7070;
             string[] broadcastAddresses = { "255.255.255.255" };
-
-            var parallelOptions = new ParallelOptions();
-            parallelOptions.MaxDegreeOfParallelism = 4;
 
             var discoveryAgents = new Dictionary<string, DiscoveryAgent<TProtocol>>();
             // Keyed by local address, so an address listed twice still gets only one agent.

@@ -66,7 +66,7 @@ public partial class ViewHolder : UserControl, INotifyPropertyChanged
     {
         // The markup path is fixed, so holder types derived from ViewHolder load this same markup.
         this.LoadViewFromUri("/ValroRex;component/UI/ViewHolder.xaml");
-        Loaded += AppView_Loaded;
+        Loaded += ViewHolder_Loaded;
     }
 
     public void RaisePropertyChanged(string propName)
@@ -98,7 +98,7 @@ public partial class ViewHolder : UserControl, INotifyPropertyChanged
         return false;
     }
 
-    private async void AppView_Loaded(object sender, RoutedEventArgs e)
+    private async void ViewHolder_Loaded(object sender, RoutedEventArgs e)
     {
         // A disposed holder has no view model left to load.
         if (ViewModel != null) await ViewModel.Load();
